@@ -901,10 +901,11 @@ namespace OTLoV
         if (MaxLength <= 0) throw new ArgumentOutOfRangeException(nameof(MaxLength));
         if (start >= str.Length)
           return (string.Empty, str.Length);
-        for (int i = start; (i < str.Length) && (i - start < MaxLength); i++)
+        int i = start;
+        for (; (i < str.Length) && (i - start < MaxLength); i++)
           if (Char.IsDigit(str[i]) != ConsumeDigits)
             return (str.Substring(start, i - start), i);
-        return (str.Substring(start), str.Length);
+        return (str.Substring(start, i - start), i);
       }
 
       /// <summary>
