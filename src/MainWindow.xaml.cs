@@ -399,7 +399,7 @@ namespace OTLoV
                   sources.Add(new mvSource_Block(null, free_sources));
                   free_sources.Clear();
                 }
-                sources.Add(new mvSource_Block((link as dFile).Name, link.Source));
+                sources.Add(new mvSource_Block((link as dFile).Name, link.Source ?? new string[0]));
               }
               else if (((link.Source.Length == 1) && (link.Source[0] == link.Name)))
                 free_sources.Add(link.Source[0]);

@@ -306,8 +306,9 @@ namespace OTLoV
                     // Only one file, we catually set this one as root...
                     Icon = lIcons.FileIcon;
 
-                    foreach (TextUtils.dSection group in Data.Children[0].Children.OfType<TextUtils.dSection>())
-                        BuildSectionsTree(this, group);
+                    if (Data.Children[0].Children != null)
+                        foreach (TextUtils.dSection group in Data.Children[0].Children.OfType<TextUtils.dSection>())
+                            BuildSectionsTree(this, group);
 
                     break;
                 default:
