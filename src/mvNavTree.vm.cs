@@ -169,7 +169,7 @@ namespace OTLoV
                 {
                     if(created.Count > 0)
                     {
-                        foreach (mvNavTree link in created) BuildSectionsTree(link, period);
+                        foreach (mvNavTree link in created.Distinct()) BuildSectionsTree(link, period);
                     }
                     else BuildSectionsTree(Cursor, period);
                 }
