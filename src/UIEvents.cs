@@ -279,12 +279,13 @@ namespace OTLoV
 
         protected void ActualRemove(UITracker item)
         {
-            // The list is bound to the UI, so the actual removal is queued on the UI dispatcher.
+            // The list is bound to the UI, so the actual removal and the count check are queued on
+            // the UI dispatcher.
             _UI.BeginInvoke(new Action(() =>
             {
                 base.Remove(item);
+                if (this.Count == 0) _RefreshTimer.Stop();
             }));
-            if (this.Count == 0) _RefreshTimer.Stop();
         }
 
     }
