@@ -146,6 +146,7 @@ namespace OTLoV
             {
                 Dispatcher.Invoke(() => ScrollIntoView(Items[index_to_focus]));
                 Dispatcher.Invoke(() => (ItemContainerGenerator.ContainerFromItem(Items[index_to_focus]) as ListBoxItem)?.Focus());
+                force_refocus = false;
             }
 
             if (!e.Handled) base.OnKeyDown(e);
@@ -174,7 +175,7 @@ namespace OTLoV
             else
             {
                 ScrollIntoView(_last_focused_data_item);
-                return ItemContainerGenerator.ContainerFromIndex(IndexToRefocus) as ListBoxItem; // basically force-regenerate a new container, because the old one was abandoned.
+                return ItemContainerGenerator.ContainerFromItem(_last_focused_data_item) as ListBoxItem; // basically force-regenerate a new container, because the old one was abandoned.
             }
         }
     }
