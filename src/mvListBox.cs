@@ -160,13 +160,11 @@ namespace OTLoV
 
         protected override void OnGotFocus(RoutedEventArgs e)
         {
-            int IndexToRefocus = index_to_focus; // because we need to use it from a caller, we need it accessible to the caller.
             // Focus is restored after a 5 ms delay on the UI thread, so the containers regenerated
-            // by a Reset exist first. The index is captured now because later key presses change
-            // the field.
-            Task.Delay(5).ContinueWith((Task r) => TryGetItemToFocus(IndexToRefocus)?.Focus(), TaskScheduler.FromCurrentSynchronizationContext());
+            // by a Reset exist first.
+            Task.Delay(5).ContinueWith((Task r) => TryGetItemToFocus()?.Focus(), TaskScheduler.FromCurrentSynchronizationContext());
         }
-        private ListBoxItem TryGetItemToFocus(int IndexToRefocus)
+        private ListBoxItem TryGetItemToFocus()
         {
             // Recycled containers report their content as "{DisconnectedItem}"; a new container is
             // then produced by scrolling the data item into view.
