@@ -446,12 +446,12 @@ namespace OTLoV
           TextUtils.Miscs.DT_ReorderColumns(unitedValues, unitedValues.Columns.Cast<DataColumn>().Select(dc => dc.ColumnName).OrderBy(n => n).ToList());
           TextUtils.Miscs.DT_ReorderColumns(unitedValues, mv_Node.Links.SelectMany(link => link.Rules).SelectMany(iE => iE.GetAllValueHeaders()).Distinct().ToList());
 
-          var unwilling_to_show = true;
+          var willing_to_show = true;
           // Tables with 30 or more columns need confirmation before binding, because building a
           // wide grid can be slow.
           if (unitedValues.Columns.Count >= 30)
-            unwilling_to_show = MessageBox.Show($"You are going to view {unitedValues.Columns.Count}x{unitedValues.Rows.Count} values table.\nThis could take some time to show. Continue?", "Too many values", MessageBoxButton.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK;
-          if (unwilling_to_show)
+            willing_to_show = MessageBox.Show($"You are going to view {unitedValues.Columns.Count}x{unitedValues.Rows.Count} values table.\nThis could take some time to show. Continue?", "Too many values", MessageBoxButton.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK;
+          if (willing_to_show)
             Values_Grid.ItemsSource = new ListCollectionView(unitedValues.DefaultView);
           break;
       }
