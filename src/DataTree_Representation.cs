@@ -40,7 +40,7 @@ namespace OTLoV
                     node = MV_DataTree_Node.FromData(o, 0, false);
                     // Only top rows are subscribed here. Deeper rows get the handler copied in
                     // MV_DataTree_Node.Children.
-                    node.PropertyChanged += KeyHolder_PropertyChanged;
+                    node.PropertyChanged += Node_PropertyChanged;
                     this.Add(node);
                 }
             }
@@ -156,7 +156,7 @@ namespace OTLoV
         /// <summary>
         /// Inserts or removes the child rows of a node when its expanded state changes.
         /// </summary>
-        private void KeyHolder_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void Node_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // Expanding inserts the row's subtree, and collapsing removes it.
             if (e.PropertyName == nameof(MV_DataTree_Node.IsExpanded))
