@@ -19,7 +19,7 @@ namespace OTLoV
         {
             // Left margin of 18 units per level, so Level 2 gives 36. The -1 top and bottom
             // margins overlap neighbouring rows by one unit.
-            return new Thickness((int)value * 18, -1, 0, -1);
+            return new Thickness((int)value * MainWindow.TreeIndentationWidth, -1, 0, -1);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
