@@ -424,7 +424,7 @@ namespace OTLoV
             Data_Tree.ItemsSource = null;
           else
           {
-            var d = new DataTree_Representation((mv_Node).Links);
+            var d = new DataTree_Representation(mv_Node.Links);
             Data_Tree.ItemsSource = d;
             // A single root node is expanded straight away.
             if (d.Count == 1) d[0].IsExpanded = true;
@@ -802,7 +802,7 @@ namespace OTLoV
         else
           if ((selected is MV_DataTree_Node) && (!Shift) && (Ctrl))
         {
-          IsExpanded_Recursive_DataTree_Node(selected as MV_DataTree_Node, true);
+          IsExpanded_Recursive_DataTree_Node(selected, true);
         }
         e.Handled = true;
       }
@@ -847,8 +847,7 @@ namespace OTLoV
         var pIndex = data_tree_list_item_index_to_focus;
         data_tree_list_item_index_to_focus = -1;
         {
-          ListBoxItem item = null;
-          item = Data_Tree.ItemContainerGenerator.ContainerFromIndex(pIndex) as ListBoxItem;
+          ListBoxItem item = Data_Tree.ItemContainerGenerator.ContainerFromIndex(pIndex) as ListBoxItem;
           // With no container yet, the item is scrolled into view first and looked up again on a
           // later dispatcher pass.
           if (item == null)

@@ -18,8 +18,7 @@ namespace OTLoV
         {
             foreach (TextUtils.dTemplate template in Items)
             {
-                mvNavTree newnavtree = mvNavTree.Create(template);
-                this.Add(newnavtree);
+                this.Add(mvNavTree.Create(template));
             }
         }
         #endregion
