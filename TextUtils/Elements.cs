@@ -78,7 +78,10 @@ namespace TextUtils
         /// The chosen file or folder as a full path, without a trailing separator.
         /// </summary>
         public string Target { get; }
-        public List<dFile> Files { get; } = new List<dFile>();
+        /// <summary>
+        /// The children, which are all files.
+        /// </summary>
+        public List<dFile> Files => Children.Cast<dFile>().ToList();
         public Template Template { get; }
 
         public dTemplate(Template Template, string Target)
@@ -88,12 +91,6 @@ namespace TextUtils
             this.Target = Target;
             Rules = Template.Rules;
             Children = new List<dElement>();
-        }
-
-        public void Add(dFile File)
-        {
-            Files.Add(File);
-            Children.Add(File);
         }
     }
 

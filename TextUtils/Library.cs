@@ -49,7 +49,7 @@ namespace TextUtils
                 List<dTemplate> matching = item.Targets.Where(t => t.Template.Matches(item.File)).ToList();
                 if (matching.Count == 0) return;
                 if (IsBinary(item.File)) OnItemSkipped?.Invoke(item.File, EventArgs.Empty);
-                else foreach (dTemplate target in matching) target.Add(new dFile(item.File, target.Rules));
+                else foreach (dTemplate target in matching) target.Children.Add(new dFile(item.File, target.Rules));
             });
             Items = items.Where(t => t.Files.Count > 0).ToList();
         }
@@ -78,7 +78,7 @@ namespace TextUtils
                 var item = new dTemplate(template, Name);
                 var file = new dFile(Name, template.Rules) { Source = Lines };
                 Cut(file, Lines, file.Rules);
-                item.Add(file);
+                item.Children.Add(file);
                 Items.Add(item);
             }
         }
