@@ -56,7 +56,7 @@ namespace TextUtils
 
         public void Load(StateObject State) => RunStage(State, AllFiles(), file => file.Source = File.ReadAllLines(file.Name));
 
-        public void Process(StateObject State) => RunStage(State, AllFiles(), file => Cut(file, file.Source, file.Rules));
+        public void Process(StateObject State) => RunStage(State, AllFiles(), file => Cut(file, file.Rules));
 
         /// <summary>
         /// Cancels the state of the stage that runs.
@@ -77,7 +77,7 @@ namespace TextUtils
             {
                 var item = new dTemplate(template, Name);
                 var file = new dFile(Name, template.Rules) { Source = Lines };
-                Cut(file, Lines, file.Rules);
+                Cut(file, file.Rules);
                 item.Children.Add(file);
                 Items.Add(item);
             }
@@ -118,38 +118,39 @@ namespace TextUtils
         }
 
         /// <summary>
-        /// Cuts the lines of an element by its rules: a line that a section rule starts opens a
-        /// section up to the first line its End matches, or up to the next section start; every
-        /// other line is a line of its own. Then the value rules give the element its values and
-        /// the highlight rules mark the lines under it that they match.
+        /// Cuts the source of an element by the given rules: a line that a section rule starts
+        /// opens a section up to the first line its End matches, or up to the next section start;
+        /// every other line is a line of its own. Then the value rules give the element its values
+        /// and the highlight rules mark the lines under it that they match.
         /// </summary>
-        private static void Cut(dElement Element, string[] Lines, List<iElement> Rules)
+        private static void Cut(dElement Element, List<iElement> Rules)
         {
+            string[] source = Element.Source;
             List<iSection> sections = Rules.OfType<iSection>().ToList();
             iSection StartedBy(string line) => sections.FirstOrDefault(r => r.Start.IsMatch(line));
             var children = new List<dElement>();
-            for (int i = 0; i < Lines.Length;)
+            for (int i = 0; i < source.Length;)
             {
-                iSection rule = StartedBy(Lines[i]);
+                iSection rule = StartedBy(source[i]);
                 if (rule == null)
                 {
-                    children.Add(new dLine(Lines[i++]));
+                    children.Add(new dLine(source[i++]));
                     continue;
                 }
                 int last = i;
                 if (rule.End != null)
-                    while (last < Lines.Length - 1 && !rule.End.IsMatch(Lines[last])) last++;
+                    while (last < source.Length - 1 && !rule.End.IsMatch(source[last])) last++;
                 else
-                    while (last < Lines.Length - 1 && StartedBy(Lines[last + 1]) == null) last++;
-                var section = new dSection(rule, Lines.Skip(i).Take(last - i + 1).ToArray());
-                Cut(section, section.Source, rule.Rules);
+                    while (last < source.Length - 1 && StartedBy(source[last + 1]) == null) last++;
+                var section = new dSection(rule, source.Skip(i).Take(last - i + 1).ToArray());
+                Cut(section, rule.Rules);
                 children.Add(section);
                 i = last + 1;
             }
             Element.Children = children;
 
             List<iValue> values = Rules.OfType<iValue>().ToList();
-            foreach (string line in Lines)
+            foreach (string line in source)
                 foreach (iValue rule in values) Element.Values.AddRange(rule.GetValues(line));
 
             List<dLine> lines = Element.Descendants().OfType<dLine>().ToList();
